@@ -1,7 +1,13 @@
 public partial class ValueSerializer
 {
-    private sealed partial class Int32Value : Accessor
+    public sealed partial class Int32Value : Accessor
     {
+        /// <summary>
+        /// Holds the wrapped 32-bit value, which every read below starts from. Assign replaces it
+        /// in place.
+        /// </summary>
+        private int axu;
+
         /// <summary>
         /// Creates a wrapper around the given 32-bit integer.
         /// </summary>
@@ -90,6 +96,56 @@ public partial class ValueSerializer
             // 65536 * 32768 = 2147483648.
             int signedProduct = checkOverflow ? checked(signedFirst * signedSecond) : unchecked(signedFirst * signedSecond);
             return new Int32Value(signedProduct);
+        }
+
+        /// <summary>
+        /// Conversion operator, int32.  Returns the value.
+        /// </summary>
+        public override int ToInt322()
+        {
+            return axu;
+        }
+
+        /// <summary>
+        /// Conversion operator, int64.  Returns the value sign-extended to
+        /// 64 bits.
+        /// </summary>
+        public override long ToInt642()
+        {
+            return axu;
+        }
+
+        /// <summary>
+        /// Type-code property.  Returns the type code of the value.
+        /// </summary>
+        public override System.TypeCode GetTypeCode()
+        {
+            return System.TypeCode.Int32;
+        }
+
+        /// <summary>
+        /// Conversion operator, object.  Returns the value boxed as an int.
+        /// </summary>
+        public override object GetValue()
+        {
+            return axu;
+        }
+
+        /// <summary>
+        /// Copy accessor.  Returns a new wrapper holding the same value.
+        /// </summary>
+        public override StackValue Copy()
+        {
+            return new Int32Value(axu);
+        }
+
+        /// <summary>
+        /// Assignment.  Stores the given object converted to an int32.
+        /// </summary>
+        public override void Assign(object value)
+        {
+            // Convert.ToInt32 throws OverflowException for values outside the int range.
+            axu = System.Convert.ToInt32(value);
         }
     }
 }

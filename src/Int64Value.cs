@@ -1,12 +1,20 @@
 public partial class ValueSerializer
 {
-    private sealed partial class Int64Value : Accessor
+    public sealed partial class Int64Value : Accessor
     {
         /// <summary>
         /// Holds the wrapped 64-bit value, and every conversion below reads it. Assign replaces it
         /// in place, so two wrappers that must stay independent need Copy.
         /// </summary>
         private long Ticks;
+
+        /// <summary>
+        /// Creates a wrapper around the given 64-bit integer.
+        /// </summary>
+        public Int64Value(long value)
+        {
+            Ticks = value;
+        }
 
         /// <summary>
         /// Address-of operator.  Returns the value as a void pointer.

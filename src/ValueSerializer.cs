@@ -23,7 +23,30 @@ using System.Runtime.CompilerServices;
 
 public partial class ValueSerializer {
 
-    private sealed partial class BoolValue : StackValue {
+    public sealed partial class BoolValue : StackValue {
+        private Boolean Flag;
+
+        public BoolValue(Boolean value) {
+            Flag = value;
+        }
+
+        /// <summary>
+        /// True reads as 1 and false as 0.
+        /// </summary>
+        public override int ToInt322() {
+            return Flag ? 1 : 0;
+        }
+
+        public override StackValue Copy() {
+            return new BoolValue(Flag);
+        }
+
+        /// <summary>
+        /// Convert.ToBoolean turns a non-zero number into true and parses "True" and "False".
+        /// </summary>
+        public override void Assign(object value) {
+            Flag = Convert.ToBoolean(value);
+        }
 
         /// <summary>
         /// Boolean operands take part in arithmetic as a 32-bit integer built from ToInt322.
@@ -42,11 +65,15 @@ public partial class ValueSerializer {
         }
     }
 
-    private sealed partial class CharValue : StackValue {
+    public sealed partial class CharValue : StackValue {
         /// <summary>
         /// The UTF-16 code unit held here; every numeric read starts from its 0 to 65535 value.
         /// </summary>
         private Char Character;
+
+        public CharValue(Char value) {
+            Character = value;
+        }
 
         public override ushort ToUInt16() {
             return Character;
@@ -114,7 +141,7 @@ public partial class ValueSerializer {
     /// Unsigned 8-bit value; every widening read returns it unchanged, and only ToSByte can change
     /// its sign.
     /// </summary>
-    private sealed class ByteValue : StackValue {
+    public sealed class ByteValue : StackValue {
         private Byte Octet;
 
         public override StackValue Copy() {
@@ -170,8 +197,12 @@ public partial class ValueSerializer {
         }
     }
 
-    private sealed partial class SByteValue : StackValue {
+    public sealed partial class SByteValue : StackValue {
         private SByte Signed8;
+
+        public SByteValue(SByte value) {
+            Signed8 = value;
+        }
 
         public override StackValue Copy() {
             return new SByteValue(Signed8);
@@ -231,8 +262,12 @@ public partial class ValueSerializer {
         }
     }
 
-    private sealed partial class UInt32Value : StackValue {
+    public sealed partial class UInt32Value : StackValue {
         private UInt32 Unsigned32;
+
+        public UInt32Value(UInt32 value) {
+            Unsigned32 = value;
+        }
 
         /// <summary>
         /// Narrowing reads keep only the low bits: 70000 (0x11170) reads as 4464 (0x1170).
@@ -290,8 +325,12 @@ public partial class ValueSerializer {
         }
     }
 
-    private sealed partial class UInt64Value : StackValue {
+    public sealed partial class UInt64Value : StackValue {
         private UInt64 Unsigned64;
+
+        public UInt64Value(UInt64 value) {
+            Unsigned64 = value;
+        }
 
         /// <summary>
         /// Promotes to Int64Value rather than Int32Value so that all 64 bits survive;
@@ -357,7 +396,7 @@ public partial class ValueSerializer {
     /// <summary>
     /// Holds any reference, null included, and reports TypeCode.Object whatever the held value is.
     /// </summary>
-    private sealed class ObjectValue : Accessor {
+    public sealed class ObjectValue : Accessor {
         private Object Reference;
 
         public override TypeCode GetTypeCode() {
@@ -408,7 +447,7 @@ public partial class ValueSerializer {
         }
     }
 
-    private sealed partial class PointerValue : Accessor {
+    public sealed partial class PointerValue : Accessor {
         /// <summary>
         /// ClrType is the type reported by GetValueType, and AddValues reboxes its result with it;
         /// Inner answers the numeric reads; Pointer is the boxed pointer that ToPointer unboxes.
@@ -416,6 +455,27 @@ public partial class ValueSerializer {
         private Type ClrType;
         private StackValue Inner;
         private Object Pointer;
+
+        /// <summary>
+        /// Wraps a boxed pointer of the given pointer type; Inner holds its address number.
+        /// </summary>
+        public PointerValue(Object boxed, Type type) {
+            Pointer = boxed;
+            ClrType = type;
+            Inner = FromNativeInt(boxed);
+        }
+
+        public override object GetValue() {
+            return Pointer;
+        }
+
+        /// <summary>
+        /// Stores another boxed pointer and rebuilds Inner from it, so the numeric reads follow.
+        /// </summary>
+        public override void Assign(object value) {
+            Pointer = value;
+            Inner = FromNativeInt(value);
+        }
 
         /// <summary>
         /// Numeric reads forward to Inner, so in arithmetic and comparisons a pointer acts as its
