@@ -113,7 +113,7 @@ public partial class ValueSerializer
                 }
                 else
                 {
-                    result = 292865;
+                    result = 1;
                 }
             }
 
