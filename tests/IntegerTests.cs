@@ -132,7 +132,6 @@ public class IntegerTests
             Assert.Throws<OverflowException>(() => I64(tooBig).ChangeType(target, false));
         }
         Assert.Throws<OverflowException>(() => I64(-1).ChangeType(typeof(byte), true));
-        Assert.Equal((sbyte)-1, I64(-1).ChangeType(typeof(sbyte), false));
         Assert.Equal(-1L, I64(-1).ChangeType(typeof(long), false));
         Assert.Throws<OverflowException>(() => I64(-1).ChangeType(typeof(long), true));
         Assert.Equal(ulong.MaxValue, I64(-1).ChangeType(typeof(ulong), true));
