@@ -46,8 +46,8 @@ public partial class ValueSerializer
                 return new Int32Value(unchecked((int)(dividend % divisor)));
             }
 
-            int signedDividend = left.ToInt322();
-            int signedDivisor = right.ToInt322();
+            int signedDividend = left.ToInt32();
+            int signedDivisor = right.ToInt32();
             return new Int32Value(signedDividend % signedDivisor);
         }
 
@@ -68,8 +68,8 @@ public partial class ValueSerializer
                 return new Int32Value(unchecked((int)(dividend / divisor)));
             }
 
-            int signedDividend = left.ToInt322();
-            int signedDivisor = right.ToInt322();
+            int signedDividend = left.ToInt32();
+            int signedDivisor = right.ToInt32();
             return new Int32Value(signedDividend / signedDivisor);
         }
 
@@ -90,8 +90,8 @@ public partial class ValueSerializer
                 return new Int32Value(unchecked((int)product));
             }
 
-            int signedFirst = left.ToInt322();
-            int signedSecond = right.ToInt322();
+            int signedFirst = left.ToInt32();
+            int signedSecond = right.ToInt32();
             // The signed check fails whenever the true product leaves the int range, for example
             // 65536 * 32768 = 2147483648.
             int signedProduct = checkOverflow ? checked(signedFirst * signedSecond) : unchecked(signedFirst * signedSecond);
@@ -101,7 +101,7 @@ public partial class ValueSerializer
         /// <summary>
         /// Conversion operator, int32.  Returns the value.
         /// </summary>
-        public override int ToInt322()
+        public override int ToInt32()
         {
             return axu;
         }
@@ -110,7 +110,7 @@ public partial class ValueSerializer
         /// Conversion operator, int64.  Returns the value sign-extended to
         /// 64 bits.
         /// </summary>
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return axu;
         }

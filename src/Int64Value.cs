@@ -42,8 +42,8 @@ public partial class ValueSerializer
                 return new Int64Value(unchecked((long)(dividend % divisor)));
             }
 
-            long signedDividend = left.ToInt642();
-            long signedDivisor = right.ToInt642();
+            long signedDividend = left.ToInt64();
+            long signedDivisor = right.ToInt64();
             return new Int64Value(signedDividend % signedDivisor);
         }
 
@@ -100,8 +100,8 @@ public partial class ValueSerializer
             }
             else
             {
-                long signedFirst = left.ToInt642();
-                long signedSecond = right.ToInt642();
+                long signedFirst = left.ToInt64();
+                long signedSecond = right.ToInt64();
 
                 if (signedFirst == signedSecond)
                 {
@@ -137,9 +137,9 @@ public partial class ValueSerializer
         {
             // OR, AND and XOR produce the same bits whether the operands are read as signed or
             // unsigned. That is why these methods take no isUnsigned flag and always read through
-            // ToInt642.
-            long first = left.ToInt642();
-            long second = right.ToInt642();
+            // ToInt64.
+            long first = left.ToInt64();
+            long second = right.ToInt64();
             return new Int64Value(first | second);
         }
 
@@ -154,7 +154,7 @@ public partial class ValueSerializer
         /// <summary>
         /// Conversion operator, int64.  Returns the value.
         /// </summary>
-        public override long ToInt642()
+        public override long ToInt64()
         {
             return Ticks;
         }
@@ -183,12 +183,12 @@ public partial class ValueSerializer
                 // Masking with 63 keeps the count in 0..63, so a count of 65 shifts by 1. An
                 // unsigned shift fills with zeros: -8 read as ulong and shifted by 1 gives
                 // 9223372036854775804.
-                int count = right.ToInt322() & 63;
+                int count = right.ToInt32() & 63;
                 return new Int64Value(unchecked((long)(value >> count)));
             }
 
-            long signedValue = left.ToInt642();
-            int signedCount = right.ToInt322() & 63;
+            long signedValue = left.ToInt64();
+            int signedCount = right.ToInt32() & 63;
             // A signed shift copies the sign bit in, so -8 >> 1 is -4.
             return new Int64Value(signedValue >> signedCount);
         }
@@ -223,8 +223,8 @@ public partial class ValueSerializer
         /// </summary>
         public static StackValue BitwiseAnd(StackValue left, StackValue right)
         {
-            long first = left.ToInt642();
-            long second = right.ToInt642();
+            long first = left.ToInt64();
+            long second = right.ToInt64();
             return new Int64Value(first & second);
         }
 
@@ -256,11 +256,11 @@ public partial class ValueSerializer
         /// </summary>
         public static StackValue ShiftLeft(StackValue left, StackValue right)
         {
-            long value = left.ToInt642();
+            long value = left.ToInt64();
             // A left shift gives the same bits for signed and unsigned operands, so there is no
             // isUnsigned flag. The count is masked to 0..63 as in ShiftRight, and bits pushed past
             // bit 63 are lost: 1 << 63 is long.MinValue.
-            int count = right.ToInt322() & 63;
+            int count = right.ToInt32() & 63;
             return new Int64Value(value << count);
         }
 
@@ -281,8 +281,8 @@ public partial class ValueSerializer
                 return new Int64Value(unchecked((long)(dividend / divisor)));
             }
 
-            long signedDividend = left.ToInt642();
-            long signedDivisor = right.ToInt642();
+            long signedDividend = left.ToInt64();
+            long signedDivisor = right.ToInt64();
             return new Int64Value(signedDividend / signedDivisor);
         }
 
@@ -314,8 +314,8 @@ public partial class ValueSerializer
                 return new Int64Value(unchecked((long)product));
             }
 
-            long signedFirst = left.ToInt642();
-            long signedSecond = right.ToInt642();
+            long signedFirst = left.ToInt64();
+            long signedSecond = right.ToInt64();
             // With the check on, long.MaxValue * 2 throws OverflowException; without it the result
             // wraps to -2.
             long signedProduct = checkOverflow ? checked(signedFirst * signedSecond) : unchecked(signedFirst * signedSecond);
@@ -335,8 +335,8 @@ public partial class ValueSerializer
         /// </summary>
         public static StackValue ExclusiveOr(StackValue left, StackValue right)
         {
-            long first = left.ToInt642();
-            long second = right.ToInt642();
+            long first = left.ToInt64();
+            long second = right.ToInt64();
             return new Int64Value(first ^ second);
         }
 
@@ -354,7 +354,7 @@ public partial class ValueSerializer
         /// </summary>
         public static StackValue Negate(StackValue operand)
         {
-            long value = operand.ToInt642();
+            long value = operand.ToInt64();
             // Because this is unchecked, negating long.MinValue returns long.MinValue again
             // instead of throwing.
             return new Int64Value(unchecked(-value));
@@ -377,8 +377,8 @@ public partial class ValueSerializer
                 return new Int64Value(unchecked((long)sum));
             }
 
-            long signedFirst = left.ToInt642();
-            long signedSecond = right.ToInt642();
+            long signedFirst = left.ToInt64();
+            long signedSecond = right.ToInt64();
             // Without the check, long.MaxValue + 1 wraps to long.MinValue.
             long signedSum = checkOverflow ? checked(signedFirst + signedSecond) : unchecked(signedFirst + signedSecond);
             return new Int64Value(signedSum);
@@ -399,7 +399,7 @@ public partial class ValueSerializer
         /// </summary>
         public static StackValue OnesComplement(StackValue operand)
         {
-            long value = operand.ToInt642();
+            long value = operand.ToInt64();
             // Every bit is flipped, so 0 becomes -1 and 5 becomes -6.
             return new Int64Value(~value);
         }
@@ -429,7 +429,7 @@ public partial class ValueSerializer
         /// Conversion operator, int32.  Returns the value truncated to a
         /// signed integer.
         /// </summary>
-        public override int ToInt322()
+        public override int ToInt32()
         {
             // Only the low 32 bits are kept, so 4294967301 (2^32 + 5) becomes 5.
             return unchecked((int)Ticks);
@@ -465,8 +465,8 @@ public partial class ValueSerializer
                 return new Int64Value(unchecked((long)difference));
             }
 
-            long signedFirst = left.ToInt642();
-            long signedSecond = right.ToInt642();
+            long signedFirst = left.ToInt64();
+            long signedSecond = right.ToInt64();
             // With the check on, long.MinValue - 1 throws OverflowException.
             long signedDifference = checkOverflow ? checked(signedFirst - signedSecond) : unchecked(signedFirst - signedSecond);
             return new Int64Value(signedDifference);

@@ -90,8 +90,8 @@ public partial class ValueSerializer {
         /// <summary>
         /// Returns the value as a signed 32-bit integer.
         /// </summary>
-        public virtual int ToInt322() {
-            return AsNumeric().ToInt322();
+        public virtual int ToInt32() {
+            return AsNumeric().ToInt32();
         }
 
         /// <summary>
@@ -104,8 +104,8 @@ public partial class ValueSerializer {
         /// <summary>
         /// Returns the value as a signed 64-bit integer.
         /// </summary>
-        public virtual long ToInt642() {
-            return AsNumeric().ToInt642();
+        public virtual long ToInt64() {
+            return AsNumeric().ToInt64();
         }
 
         /// <summary>
@@ -184,70 +184,70 @@ public partial class ValueSerializer {
         /// <summary>
         /// Every other read starts from this one; a kind that holds no number refuses it.
         /// </summary>
-        public override long ToInt642() {
+        public override long ToInt64() {
             throw new InvalidCastException();
         }
 
         /// <summary>
-        /// The reads below derive from ToInt642, keeping the low bits unchecked.
+        /// The reads below derive from ToInt64, keeping the low bits unchecked.
         /// </summary>
         public override Boolean ToBoolean() {
-            return ToInt642() != 0;
+            return ToInt64() != 0;
         }
 
         public override char ToChar() {
-            return unchecked((Char) ToInt642());
+            return unchecked((Char) ToInt64());
         }
 
         public override byte ToByte() {
-            return unchecked((Byte) ToInt642());
+            return unchecked((Byte) ToInt64());
         }
 
         public override sbyte ToSByte() {
-            return unchecked((SByte) ToInt642());
+            return unchecked((SByte) ToInt64());
         }
 
         public override short ToInt16() {
-            return unchecked((Int16) ToInt642());
+            return unchecked((Int16) ToInt64());
         }
 
         public override ushort ToUInt16() {
-            return unchecked((UInt16) ToInt642());
+            return unchecked((UInt16) ToInt64());
         }
 
-        public override int ToInt322() {
-            return unchecked((Int32) ToInt642());
+        public override int ToInt32() {
+            return unchecked((Int32) ToInt64());
         }
 
         public override uint ToUInt32() {
-            return unchecked((UInt32) ToInt642());
+            return unchecked((UInt32) ToInt64());
         }
 
         public override ulong ToUInt64() {
-            return unchecked((UInt64) ToInt642());
+            return unchecked((UInt64) ToInt64());
         }
 
         public override float ToSingle() {
-            return ToInt642();
+            return ToInt64();
         }
 
         public override double ToDouble() {
-            return ToInt642();
+            return ToInt64();
         }
 
         /// <summary>
         /// Native-width reads keep only the low 32 bits in a 32-bit process.
         /// </summary>
         public override nint ToIntPtr() {
-            return unchecked((nint) ToInt642());
+            return unchecked((nint) ToInt64());
         }
 
         public override nuint ToUIntPtr() {
-            return unchecked((nuint) ToInt642());
+            return unchecked((nuint) ToInt64());
         }
 
         public override nuint ToNativeUInt() {
-            return unchecked((nuint) ToInt642());
+            return unchecked((nuint) ToInt64());
         }
 
         public override unsafe void* ToPointer() {
@@ -262,7 +262,7 @@ public partial class ValueSerializer {
         /// Converts as Int64Value.ChangeType does for the same 64-bit value.
         /// </summary>
         public override object ChangeType(Type type, Boolean isUnsigned) {
-            return new Int64Value(ToInt642()).ChangeType(type, isUnsigned);
+            return new Int64Value(ToInt64()).ChangeType(type, isUnsigned);
         }
     }
 }

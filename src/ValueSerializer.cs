@@ -33,7 +33,7 @@ public partial class ValueSerializer {
         /// <summary>
         /// True reads as 1 and false as 0.
         /// </summary>
-        public override int ToInt322() {
+        public override int ToInt32() {
             return Flag ? 1 : 0;
         }
 
@@ -49,10 +49,10 @@ public partial class ValueSerializer {
         }
 
         /// <summary>
-        /// Boolean operands take part in arithmetic as a 32-bit integer built from ToInt322.
+        /// Boolean operands take part in arithmetic as a 32-bit integer built from ToInt32.
         /// </summary>
         public override Accessor AsNumeric() {
-            int number = ToInt322();
+            int number = ToInt32();
             return new Int32Value(number);
         }
 
@@ -95,7 +95,7 @@ public partial class ValueSerializer {
         }
 
         public override Accessor AsNumeric() {
-            int number = ToInt322();
+            int number = ToInt32();
             return new Int32Value(number);
         }
 
@@ -124,7 +124,7 @@ public partial class ValueSerializer {
             return typeof (Char);
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return Character;
         }
 
@@ -156,7 +156,7 @@ public partial class ValueSerializer {
             return Octet;
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return Octet;
         }
 
@@ -177,7 +177,7 @@ public partial class ValueSerializer {
         }
 
         public override Accessor AsNumeric() {
-            int number = ToInt322();
+            int number = ToInt32();
             return new Int32Value(number);
         }
 
@@ -209,10 +209,10 @@ public partial class ValueSerializer {
         }
 
         public override Accessor AsNumeric() {
-            return new Int32Value(ToInt322());
+            return new Int32Value(ToInt32());
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return Signed8;
         }
 
@@ -303,7 +303,7 @@ public partial class ValueSerializer {
         /// <summary>
         /// Reinterprets the bits instead of checking the range, so 4294967295 reads as -1.
         /// </summary>
-        public override int ToInt322() {
+        public override int ToInt32() {
             return (Int32) Unsigned32;
         }
 
@@ -312,7 +312,7 @@ public partial class ValueSerializer {
         /// int.MaxValue.
         /// </summary>
         public override Accessor AsNumeric() {
-            int number = ToInt322();
+            int number = ToInt32();
             return new Int32Value(number);
         }
 
@@ -337,11 +337,11 @@ public partial class ValueSerializer {
         /// ulong.MaxValue becomes -1.
         /// </summary>
         public override Accessor AsNumeric() {
-            long number = ToInt642();
+            long number = ToInt64();
             return new Int64Value(number);
         }
 
-        public override long ToInt642() {
+        public override long ToInt64() {
             return (Int64) Unsigned64;
         }
 
@@ -352,7 +352,7 @@ public partial class ValueSerializer {
             return (UInt32) Unsigned64;
         }
 
-        public override int ToInt322() {
+        public override int ToInt32() {
             return (Int32) Unsigned64;
         }
 
@@ -481,8 +481,8 @@ public partial class ValueSerializer {
         /// Numeric reads forward to Inner, so in arithmetic and comparisons a pointer acts as its
         /// address number.
         /// </summary>
-        public override long ToInt642() {
-            return Inner.ToInt642();
+        public override long ToInt64() {
+            return Inner.ToInt64();
         }
 
         public override float ToSingle() {
@@ -521,8 +521,8 @@ public partial class ValueSerializer {
                     // operand.
                     result = first == second ? 64 : (first <= second ? 2 : 1);
                 } else {
-                    int first = left.ToInt322();
-                    int second = right.ToInt322();
+                    int first = left.ToInt32();
+                    int second = right.ToInt32();
                     result = first == second ? 64 : (first <= second ? 2 : 1);
                 }
             } else {
@@ -531,8 +531,8 @@ public partial class ValueSerializer {
                     ulong second = right.ToUInt64();
                     result = first == second ? 64 : (first <= second ? 2 : 1);
                 } else {
-                    long first = left.ToInt642();
-                    long second = right.ToInt642();
+                    long first = left.ToInt64();
+                    long second = right.ToInt64();
                     result = first == second ? 64 : (first <= second ? 2 : 1);
                 }
             }
@@ -592,8 +592,8 @@ public partial class ValueSerializer {
                     // 4294967295 becomes -1, which holds the same 32 bits.
                     sum = unchecked((int) total);
                 } else {
-                    int first = left.ToInt322();
-                    int second = right.ToInt322();
+                    int first = left.ToInt32();
+                    int second = right.ToInt32();
                     sum = checkOverflow ? checked(first + second) : unchecked(first + second);
                 }
                 address = new IntPtr(sum);
@@ -607,8 +607,8 @@ public partial class ValueSerializer {
                     // long.
                     sum = unchecked((long) total);
                 } else {
-                    long first = left.ToInt642();
-                    long second = right.ToInt642();
+                    long first = left.ToInt64();
+                    long second = right.ToInt64();
                     sum = checkOverflow ? checked(first + second) : unchecked(first + second);
                 }
                 address = new IntPtr(sum);
@@ -637,8 +637,8 @@ public partial class ValueSerializer {
             return ClrType;
         }
 
-        public override int ToInt322() {
-            return Inner.ToInt322();
+        public override int ToInt32() {
+            return Inner.ToInt32();
         }
     }
 }

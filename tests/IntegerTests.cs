@@ -96,7 +96,7 @@ public class IntegerTests
     public void Int64ReadsTruncateAndStateStaysApart()
     {
         StackValue value = I64(4294967301);
-        Assert.Equal(5, value.ToInt322());
+        Assert.Equal(5, value.ToInt32());
         Assert.Equal(5, value.ToByte());
         Assert.Equal('A', I64(65601).ToChar());
         Assert.Equal(-25536, I64(40000).ToInt16());

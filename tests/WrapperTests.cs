@@ -9,12 +9,12 @@ public class WrapperTests
     public void BoolValueReadsAsNumberBoxesCopiesAndAssigns()
     {
         StackValue flag = new BoolValue(true);
-        Assert.Equal(1, Assert.IsType<Int32Value>(flag.AsNumeric()).ToInt322());
+        Assert.Equal(1, Assert.IsType<Int32Value>(flag.AsNumeric()).ToInt32());
         Assert.Equal(true, flag.GetValue());
         StackValue copy = flag.Copy();
         copy.Assign(0);
         Assert.Equal(false, copy.GetValue());
-        Assert.Equal(0, copy.AsNumeric().ToInt322());
+        Assert.Equal(0, copy.AsNumeric().ToInt32());
         Assert.Equal(true, flag.GetValue());
     }
 
@@ -36,7 +36,7 @@ public class WrapperTests
     public void ByteValueReadsReinterpretsSignAndRefuses256()
     {
         StackValue octet = new ByteValue(200);
-        Assert.Equal(200L, octet.ToInt642());
+        Assert.Equal(200L, octet.ToInt64());
         Assert.Equal(200, octet.ToUInt16());
         Assert.Equal(-56, octet.ToSByte());
         Assert.Throws<OverflowException>(() => octet.Assign(256));
@@ -59,15 +59,15 @@ public class WrapperTests
     {
         Assert.Equal(4464, new UInt32Value(70000).ToInt16());
         StackValue max = new UInt32Value(4294967295);
-        Assert.Equal(-1, max.ToInt322());
-        Assert.Equal(-1, Assert.IsType<Int32Value>(max.AsNumeric()).ToInt322());
+        Assert.Equal(-1, max.ToInt32());
+        Assert.Equal(-1, Assert.IsType<Int32Value>(max.AsNumeric()).ToInt32());
     }
 
     [Fact]
     public void UInt64ValueBecomesInt64TruncatesAndRefusesNegative()
     {
         StackValue max = new UInt64Value(ulong.MaxValue);
-        Assert.Equal(-1L, Assert.IsType<Int64Value>(max.AsNumeric()).ToInt642());
+        Assert.Equal(-1L, Assert.IsType<Int64Value>(max.AsNumeric()).ToInt64());
         Assert.Equal(0u, new UInt64Value(4294967296).ToUInt32());
         Assert.Throws<OverflowException>(() => max.Assign(-1));
         Assert.Equal(ulong.MaxValue, max.GetValue());
@@ -94,8 +94,8 @@ public class WrapperTests
     public void ObjectValueRefusesNumericReads()
     {
         StackValue value = new ObjectValue(7);
-        Assert.Throws<InvalidCastException>(() => value.ToInt642());
-        Assert.Throws<InvalidCastException>(() => value.ToInt322());
+        Assert.Throws<InvalidCastException>(() => value.ToInt64());
+        Assert.Throws<InvalidCastException>(() => value.ToInt32());
         Assert.Throws<InvalidCastException>(() => value.ToDouble());
     }
 
@@ -107,7 +107,7 @@ public class WrapperTests
         {
             long address = (long)first;
             StackValue pointer = new PointerValue(Pointer.Box(first, typeof(int*)), typeof(int*));
-            Assert.Equal(address, pointer.ToInt642());
+            Assert.Equal(address, pointer.ToInt64());
             Assert.Equal((nuint)first, pointer.ToNativeUInt());
             Assert.Equal(10, *(int*)pointer.ToPointer());
             Assert.Equal(IntPtr.Size == 4 ? TypeCode.UInt32 : TypeCode.UInt64, pointer.GetTypeCode());
@@ -116,12 +116,12 @@ public class WrapperTests
 
             StackValue next = PointerValue.AddValues(pointer, new Int32Value(sizeof(int)), false, false);
             Assert.Equal(typeof(int*), next.GetValueType());
-            Assert.Equal(address + sizeof(int), next.ToInt642());
+            Assert.Equal(address + sizeof(int), next.ToInt64());
             Assert.Equal(20, *(int*)next.ToPointer());
 
             copy.Assign(next.GetValue());
-            Assert.Equal(address + sizeof(int), copy.ToInt642());
-            Assert.Equal(address, pointer.ToInt642());
+            Assert.Equal(address + sizeof(int), copy.ToInt64());
+            Assert.Equal(address, pointer.ToInt64());
         }
     }
 
@@ -136,6 +136,6 @@ public class WrapperTests
         Assert.Equal(2, PointerValue.CompareNumeric(minusOne, pointer, false).GetValue());
 
         Assert.Throws<OverflowException>(() => PointerValue.AddValues(pointer, minusOne, true, true));
-        Assert.Equal((long)&local - 1, PointerValue.AddValues(pointer, minusOne, false, true).ToInt642());
+        Assert.Equal((long)&local - 1, PointerValue.AddValues(pointer, minusOne, false, true).ToInt64());
     }
 }
