@@ -6,7 +6,7 @@ public partial class ValueSerializer
         /// Holds the wrapped 32-bit value, which every read below starts from. Assign replaces it
         /// in place.
         /// </summary>
-        private int axu;
+        private int Signed32;
 
         /// <summary>
         /// Creates a wrapper around the given 32-bit integer.
@@ -15,7 +15,7 @@ public partial class ValueSerializer
         {
             // The value is stored as given, and each operator below builds a new Int32Value for
             // its result instead of changing an operand.
-            axu = value;
+            Signed32 = value;
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ public partial class ValueSerializer
         {
             // The bits are kept as they are, so -1 becomes 4294967295. Remainder, Divide and
             // Multiply use this method to read their operands as unsigned.
-            return unchecked((uint)axu);
+            return unchecked((uint)Signed32);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ public partial class ValueSerializer
         /// </summary>
         public override int ToInt32()
         {
-            return axu;
+            return Signed32;
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ public partial class ValueSerializer
         /// </summary>
         public override long ToInt64()
         {
-            return axu;
+            return Signed32;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ public partial class ValueSerializer
         /// </summary>
         public override object GetValue()
         {
-            return axu;
+            return Signed32;
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ public partial class ValueSerializer
         /// </summary>
         public override StackValue Copy()
         {
-            return new Int32Value(axu);
+            return new Int32Value(Signed32);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ public partial class ValueSerializer
         public override void Assign(object value)
         {
             // Convert.ToInt32 throws OverflowException for values outside the int range.
-            axu = System.Convert.ToInt32(value);
+            Signed32 = System.Convert.ToInt32(value);
         }
     }
 }

@@ -6,14 +6,14 @@ public partial class ValueSerializer
         /// Holds the wrapped 64-bit value, and every conversion below reads it. Assign replaces it
         /// in place, so two wrappers that must stay independent need Copy.
         /// </summary>
-        private long Ticks;
+        private long Signed64;
 
         /// <summary>
         /// Creates a wrapper around the given 64-bit integer.
         /// </summary>
         public Int64Value(long value)
         {
-            Ticks = value;
+            Signed64 = value;
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ public partial class ValueSerializer
         public override StackValue ToUnsigned()
         {
             // The bits are reinterpreted with no range check, so -1 becomes 18446744073709551615.
-            return new UInt64Value(unchecked((ulong)Ticks));
+            return new UInt64Value(unchecked((ulong)Signed64));
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ public partial class ValueSerializer
         {
             // Converting long to float rounds to a 24-bit significand, so 16777217 comes back as
             // 16777216.
-            return Ticks;
+            return Signed64;
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ public partial class ValueSerializer
         public override short ToInt16()
         {
             // Only the low 16 bits are kept, so 65537 becomes 1 and 40000 becomes -25536.
-            return unchecked((short)Ticks);
+            return unchecked((short)Signed64);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ public partial class ValueSerializer
         /// </summary>
         public override bool ToBoolean()
         {
-            return Ticks != 0;
+            return Signed64 != 0;
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ public partial class ValueSerializer
         /// </summary>
         public override long ToInt64()
         {
-            return Ticks;
+            return Signed64;
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ public partial class ValueSerializer
         {
             // The low 16 bits are kept as a UTF-16 code unit, so 65601 becomes 'A' (65601 - 65536
             // = 65).
-            return unchecked((char)Ticks);
+            return unchecked((char)Signed64);
         }
 
         /// <summary>
@@ -198,9 +198,9 @@ public partial class ValueSerializer
         /// </summary>
         public override StackValue Copy()
         {
-            // A separate instance is needed because Assign changes Ticks in place; if two holders
-            // shared one wrapper, a later Assign would change both.
-            return new Int64Value(Ticks);
+            // A separate instance is needed because Assign changes Signed64 in place; if two
+            // holders shared one wrapper, a later Assign would change both.
+            return new Int64Value(Signed64);
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ public partial class ValueSerializer
             // than 32 bits. So the value is first cut to its low 32 bits and zero-extended: -1
             // becomes 4294967295 instead of throwing. In a 64-bit process -1 becomes
             // 18446744073709551615.
-            long value = System.UIntPtr.Size != 4 ? Ticks : unchecked((uint)Ticks);
+            long value = System.UIntPtr.Size != 4 ? Signed64 : unchecked((uint)Signed64);
             return new System.UIntPtr(unchecked((ulong)value));
         }
 
@@ -235,7 +235,7 @@ public partial class ValueSerializer
         public override ushort ToUInt16()
         {
             // Only the low 16 bits are kept, so 65537 becomes 1 and -1 becomes 65535.
-            return unchecked((ushort)Ticks);
+            return unchecked((ushort)Signed64);
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ public partial class ValueSerializer
         {
             // A double holds integers exactly only up to 2^53 in magnitude; larger values are
             // rounded.
-            return Ticks;
+            return Signed64;
         }
 
         /// <summary>
@@ -293,7 +293,7 @@ public partial class ValueSerializer
         {
             // The value is boxed as a long whatever type the caller expects, which matches what
             // GetTypeCode reports.
-            return Ticks;
+            return Signed64;
         }
 
         /// <summary>
@@ -346,7 +346,7 @@ public partial class ValueSerializer
         /// </summary>
         public override uint ToUInt32()
         {
-            return unchecked((uint)Ticks);
+            return unchecked((uint)Signed64);
         }
 
         /// <summary>
@@ -391,7 +391,7 @@ public partial class ValueSerializer
         public override sbyte ToSByte()
         {
             // Only the low 8 bits are kept, so 200 becomes -56.
-            return unchecked((sbyte)Ticks);
+            return unchecked((sbyte)Signed64);
         }
 
         /// <summary>
@@ -412,7 +412,7 @@ public partial class ValueSerializer
             // Convert.ToInt64 parses strings and returns 0 for null. It rounds doubles to the
             // nearest even integer, so 2.5 becomes 2. It throws OverflowException for out-of-range
             // values and InvalidCastException for types it cannot convert.
-            Ticks = System.Convert.ToInt64(value);
+            Signed64 = System.Convert.ToInt64(value);
         }
 
         /// <summary>
@@ -422,7 +422,7 @@ public partial class ValueSerializer
         public override byte ToByte()
         {
             // Only the low 8 bits are kept, so 257 becomes 1.
-            return unchecked((byte)Ticks);
+            return unchecked((byte)Signed64);
         }
 
         /// <summary>
@@ -432,7 +432,7 @@ public partial class ValueSerializer
         public override int ToInt32()
         {
             // Only the low 32 bits are kept, so 4294967301 (2^32 + 5) becomes 5.
-            return unchecked((int)Ticks);
+            return unchecked((int)Signed64);
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ public partial class ValueSerializer
             // In a 32-bit process new IntPtr(long) throws OverflowException outside the int range.
             // So the value is first truncated to int and sign-extended back: 4294967301 becomes 5
             // and -1 stays -1.
-            long value = System.IntPtr.Size != 4 ? Ticks : unchecked((int)Ticks);
+            long value = System.IntPtr.Size != 4 ? Signed64 : unchecked((int)Signed64);
             return new System.IntPtr(value);
         }
 
@@ -486,7 +486,7 @@ public partial class ValueSerializer
             // OverflowException, while a non-negative one always fits in a long.
             if (type == typeof(nint))
             {
-                long pointerValue = isUnsigned ? checked((long)(ulong)Ticks) : Ticks;
+                long pointerValue = isUnsigned ? checked((long)(ulong)Signed64) : Signed64;
                 return new System.IntPtr(pointerValue);
             }
 
@@ -495,7 +495,7 @@ public partial class ValueSerializer
                 // Here isUnsigned reinterprets the bits, so -1 gives 18446744073709551615, and the
                 // signed path throws for negative values. The UIntPtr constructor can still throw
                 // in a 32-bit process for values wider than 32 bits.
-                ulong unsignedPointerValue = isUnsigned ? unchecked((ulong)Ticks) : checked((ulong)Ticks);
+                ulong unsignedPointerValue = isUnsigned ? unchecked((ulong)Signed64) : checked((ulong)Signed64);
                 return new System.UIntPtr(unsignedPointerValue);
             }
 
@@ -507,26 +507,26 @@ public partial class ValueSerializer
                 case System.TypeCode.SByte:
                     // On the signed path -1 converts to SByte as -1, while -1 to Byte throws
                     // OverflowException.
-                    return isUnsigned ? checked((sbyte)(ulong)Ticks) : checked((sbyte)Ticks);
+                    return isUnsigned ? checked((sbyte)(ulong)Signed64) : checked((sbyte)Signed64);
                 case System.TypeCode.Byte:
-                    return isUnsigned ? checked((byte)(ulong)Ticks) : checked((byte)Ticks);
+                    return isUnsigned ? checked((byte)(ulong)Signed64) : checked((byte)Signed64);
                 case System.TypeCode.Int16:
-                    return isUnsigned ? checked((short)(ulong)Ticks) : checked((short)Ticks);
+                    return isUnsigned ? checked((short)(ulong)Signed64) : checked((short)Signed64);
                 case System.TypeCode.UInt16:
-                    return isUnsigned ? checked((ushort)(uint)Ticks) : checked((ushort)Ticks);
+                    return isUnsigned ? checked((ushort)(uint)Signed64) : checked((ushort)Signed64);
                 case System.TypeCode.Int32:
-                    return isUnsigned ? checked((int)(ulong)Ticks) : checked((int)Ticks);
+                    return isUnsigned ? checked((int)(ulong)Signed64) : checked((int)Signed64);
                 case System.TypeCode.UInt32:
-                    return isUnsigned ? checked((uint)(ulong)Ticks) : checked((uint)Ticks);
+                    return isUnsigned ? checked((uint)(ulong)Signed64) : checked((uint)Signed64);
                 case System.TypeCode.Int64:
-                    return isUnsigned ? checked((long)(ulong)Ticks) : Ticks;
+                    return isUnsigned ? checked((long)(ulong)Signed64) : Signed64;
                 case System.TypeCode.UInt64:
                     // With isUnsigned set this case is an unchecked reinterpretation, so -1 gives
                     // 18446744073709551615; the signed path throws for -1.
-                    return isUnsigned ? unchecked((ulong)Ticks) : checked((ulong)Ticks);
+                    return isUnsigned ? unchecked((ulong)Signed64) : checked((ulong)Signed64);
                 case System.TypeCode.Double:
                     // On the unsigned path -1 becomes about 1.8446744073709552E19.
-                    return isUnsigned ? (double)unchecked((ulong)Ticks) : (double)Ticks;
+                    return isUnsigned ? (double)unchecked((ulong)Signed64) : (double)Signed64;
                 default:
                     // Every other type code, such as Single, Decimal, Boolean, Char or String, is
                     // rejected with ArgumentException.
