@@ -23,7 +23,7 @@ public partial class ValueSerializer
         {
             // Going through ToIntPtr first cuts the value to 32 bits in a 32-bit process, so there
             // the pointer comes from the low half of the value.
-            return ((System.IntPtr)ToIntPtr()).ToPointer();
+            return ToIntPtr().ToPointer();
         }
 
         /// <summary>
@@ -526,7 +526,7 @@ public partial class ValueSerializer
                     return isUnsigned ? unchecked((ulong)Signed64) : checked((ulong)Signed64);
                 case System.TypeCode.Double:
                     // On the unsigned path -1 becomes about 1.8446744073709552E19.
-                    return isUnsigned ? (double)unchecked((ulong)Signed64) : (double)Signed64;
+                    return isUnsigned ? (double)unchecked((ulong)Signed64) : Signed64;
                 default:
                     // Every other type code, such as Single, Decimal, Boolean, Char or String, is
                     // rejected with ArgumentException.

@@ -52,8 +52,7 @@ public partial class ValueSerializer {
         /// Boolean operands take part in arithmetic as a 32-bit integer built from ToInt32.
         /// </summary>
         public override Accessor AsNumeric() {
-            int number = ToInt32();
-            return new Int32Value(number);
+            return new Int32Value(ToInt32());
         }
 
         public override object GetValue() {
@@ -95,8 +94,7 @@ public partial class ValueSerializer {
         }
 
         public override Accessor AsNumeric() {
-            int number = ToInt32();
-            return new Int32Value(number);
+            return new Int32Value(ToInt32());
         }
 
         /// <summary>
@@ -177,8 +175,7 @@ public partial class ValueSerializer {
         }
 
         public override Accessor AsNumeric() {
-            int number = ToInt32();
-            return new Int32Value(number);
+            return new Int32Value(ToInt32());
         }
 
         /// <summary>
@@ -312,8 +309,7 @@ public partial class ValueSerializer {
         /// int.MaxValue.
         /// </summary>
         public override Accessor AsNumeric() {
-            int number = ToInt32();
-            return new Int32Value(number);
+            return new Int32Value(ToInt32());
         }
 
         public override sbyte ToSByte() {
@@ -337,8 +333,7 @@ public partial class ValueSerializer {
         /// ulong.MaxValue becomes -1.
         /// </summary>
         public override Accessor AsNumeric() {
-            long number = ToInt64();
-            return new Int64Value(number);
+            return new Int64Value(ToInt64());
         }
 
         public override long ToInt64() {
@@ -614,8 +609,7 @@ public partial class ValueSerializer {
                 address = new IntPtr(sum);
             }
             object boxed = System.Reflection.Pointer.Box(address.ToPointer(), pointer.GetValueType());
-            Type type = pointer.GetValueType();
-            return new PointerValue(boxed, type);
+            return new PointerValue(boxed, pointer.GetValueType());
         }
 
         public override nuint ToNativeUInt() {
