@@ -8,18 +8,6 @@
  * and 1 for greater.
  */
 using System;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-
-#pragma warning disable 1591
-#pragma warning disable 0414
-#pragma warning disable 0169
-#pragma warning disable 0067
-#pragma warning disable 0660
-#pragma warning disable 0661
-#pragma warning disable 0628
-#pragma warning disable 0108
-
 
 public partial class ValueSerializer {
 
